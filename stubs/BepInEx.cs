@@ -98,7 +98,6 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
-            if (entries.TryGetValue((section, key), out var bound)) return (ConfigEntry<T>)bound;
             var entry = new ConfigEntry<T>(this, section, key, description,
                 read.TryGetValue((section, key), out var text) ? (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture) : defaultValue);
             entries[(section, key)] = entry;
