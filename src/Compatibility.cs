@@ -25,12 +25,12 @@ namespace BCMERTwitch
         /// </summary>
         public static bool IsModPresent(string name, string logMessage = "")
         {
-            bool e = Chainloader.PluginInfos.ContainsKey(name);
-            if(e)
+            bool present = Chainloader.PluginInfos.ContainsKey(name);
+            if(present)
             {
                 Log.LogInfo(name + " is present. " + logMessage);
             }
-            return e;
+            return present;
         }
     }
 }

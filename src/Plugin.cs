@@ -78,13 +78,13 @@ namespace BCMERTwitch
         /// </summary>
         internal static bool IsModLoaded(string modGUID)
         {
-            bool e = BepInEx.Bootstrap.Chainloader.PluginInfos.ContainsKey(modGUID);
-            if (e)
+            bool loaded = BepInEx.Bootstrap.Chainloader.PluginInfos.ContainsKey(modGUID);
+            if (loaded)
             {
                 Log.LogInfo("Mod compatibility loaded for mod : GUID " + modGUID);
             }
 
-            return e;
+            return loaded;
         }
     }
 }
