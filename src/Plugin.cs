@@ -1,4 +1,5 @@
 using BepInEx;
+using BepInEx.Bootstrap;
 using UnityEngine;
 using System.Reflection;
 using TwitchChatAPI.Parser.Command;
@@ -30,7 +31,7 @@ namespace BCMERTwitch
             if (Instance == null) Instance = this;
             // Logging is set up before anything else, since later steps such as IsModLoaded write
             // through Log.
-            BCMERTwitch.Log.Initalize(base.Logger);
+            Log.Initalize(Logger);
 
             ManagerNet = NetworkPrefabs.CreateNetworkPrefab(NAME + "_Net");
             ManagerNet.AddComponent<Manager.Manager>();
@@ -78,7 +79,7 @@ namespace BCMERTwitch
         /// </summary>
         internal static bool IsModLoaded(string modGUID)
         {
-            bool loaded = BepInEx.Bootstrap.Chainloader.PluginInfos.ContainsKey(modGUID);
+            bool loaded = Chainloader.PluginInfos.ContainsKey(modGUID);
             if (loaded)
             {
                 Log.LogInfo("Mod compatibility loaded for mod : GUID " + modGUID);
